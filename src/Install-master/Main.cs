@@ -1,0 +1,118 @@
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Xml;
+
+namespace Install
+{
+    internal static class mMain
+    {
+        internal static string stTempString;
+        internal static string stMessageToDebug;
+        internal static int intNumberOfFilesToDownload;
+        internal static int intCurrentintNumberOfDownload;
+        internal static XmlDocument XDocumentLocation = new XmlDocument();
+        internal static WebClient wcMain = new WebClient();
+        internal static string stURL;
+        internal static string stNAME;
+        internal static string stDownloadPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
+        [STAThread]
+        public static void Main()
+        {
+            try
+            {
+                stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [APP \"Install.exe\" wurde gestartet]";
+                WriteDebug();
+                {
+                    var withBlock = XDocumentLocation;
+                    withBlock.Load("Downloads.xml");
+                    intNumberOfFilesToDownload = Conversions.ToInteger(withBlock.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
+                    Process.Start(stDownloadPath + @"\Download");
+                    while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
+                    {
+                        {
+                            Thread.Sleep(1000);
+                            intCurrentintNumberOfDownload += 1;
+                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/URL").InnerText;
+                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/NAME").InnerText;
+                            Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload));
+                            wcMain.DownloadProgressChanged -= ProgChanged;
+                            wcMain.DownloadProgressChanged += ProgChanged;
+                            wcMain.DownloadFileAsync(new Uri(stURL), stDownloadPath + @"\Download\" + stNAME);
+                            stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [Die Datei " + stNAME + " wird von " + stURL + " heruntergeladen]";
+                            WriteDebug();
+                            // Warten, bis Datei herruntergeladen ist
+                            while (wcMain.IsBusy)
+                            {
+                            }
+
+                            stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " INFO: [Die Datei " + stNAME + " wurde heruntergeladen]";
+                            WriteDebug();
+                        }
+                    }
+
+                    Thread.Sleep(1000);
+                    Console.Write("\r\nSollen die Dateien ausgeführt werden? [y] [n]>:");
+                    stTempString = Console.ReadLine();
+                    if (Operators.CompareString(stTempString, "y", false) == 0)
+                    {
+                        intCurrentintNumberOfDownload = 0;
+                        while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
+                        {
+                            intCurrentintNumberOfDownload += 1;
+                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/URL").InnerText;
+                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/NAME").InnerText;
+                            {
+                                Process.Start(stDownloadPath + @"\Download\" + stNAME);
+                            }
+                        }
+
+                        Console.WriteLine("Die Anwendungen wuden gestartet");
+                    }
+
+                    Console.Write("Drücken sie eine beliebige Taste um die Anwendung zu beenden...");
+                    Console.ReadLine();
+                    ProjectData.EndApp();
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " FATAL: [ " + ex.ToString() + " ]";
+                WriteDebug();
+                Console.Write("\r\n" + ex.ToString() + "\r\n Drücken sie eine beliebige Taste um die Anwendung zu beenden...");
+                Console.ReadLine();
+                ProjectData.ClearProjectError();
+            }
+        }
+
+        private static object WriteDebug()
+        {
+            {
+                var withBlock = new StreamWriter("Debug.log", true);
+                withBlock.WriteLine(stMessageToDebug);
+                withBlock.Close();
+            }
+
+            return default;
+        }
+
+        private static void ProgChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            Console.Write("{0}Lädt " + stNAME + " herunter: {1} GB's|{2} GB's [{3}%]", new object[]
+            {
+            "\r\n",
+            Math.Round(decimal.Divide(decimal.Divide(decimal.Divide(e.BytesReceived, 1024), 1024), 1000), 3).ToString(),
+            Math.Round(decimal.Divide(decimal.Divide(decimal.Divide(e.TotalBytesToReceive, 1024), 1024), 1000), 3).ToString(),
+            e.ProgressPercentage
+            });
+        }
+    }
+}
