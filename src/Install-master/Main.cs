@@ -34,7 +34,7 @@ namespace Install
                     var withBlock = XDocumentLocation;
                     withBlock.Load("Downloads.xml");
                     intNumberOfFilesToDownload = Conversions.ToInteger(withBlock.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
-                    Process.Start(stDownloadPath + @"\Download");
+                    StartPath(Path.Combine(stDownloadPath, "Download"));
                     while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
                     {
                         {
@@ -45,7 +45,7 @@ namespace Install
                             Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload));
                             wcMain.DownloadProgressChanged -= ProgChanged;
                             wcMain.DownloadProgressChanged += ProgChanged;
-                            wcMain.DownloadFileAsync(new Uri(stURL), stDownloadPath + @"\Download\" + stNAME);
+                            wcMain.DownloadFileAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
                             stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [Die Datei " + stNAME + " wird von " + stURL + " heruntergeladen]";
                             WriteDebug();
                             // Warten, bis Datei herruntergeladen ist
@@ -70,7 +70,7 @@ namespace Install
                             stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/URL").InnerText;
                             stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/NAME").InnerText;
                             {
-                                Process.Start(stDownloadPath + @"\Download\" + stNAME);
+                                StartPath(Path.Combine(stDownloadPath, "Download", stNAME));
                             }
                         }
 
@@ -102,6 +102,18 @@ namespace Install
             }
 
             return default;
+        }
+
+        private static void StartPath(string stPath)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start("xdg-open", "\"" + stPath + "\"");
+            }
+            else
+            {
+                Process.Start(stPath);
+            }
         }
 
         private static void ProgChanged(object sender, DownloadProgressChangedEventArgs e)
