@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
-# Builds Install and runs it under Xvfb as a user does: without Downloads.xml, then downloading two files and answering y and n.
+# Builds Install and runs it under Xvfb as a user does: without Downloads.xml, then downloading two files into a Download folder that is not there yet and answering y and n, and with a file the server lacks.
 root=$(cd "$(dirname "$0")/.." && pwd)
 dotnet build "$root/src/Install-master" -nologo -v q || exit 1
 exe=$root/src/Install-master/bin/Debug/net48/Install.exe
 t=$(mktemp -d); pass=0; fail=0
 check() { if eval "$2"; then pass=$((pass+1)); else fail=$((fail+1)); echo "FAIL: $1"; fi; }
 run() { # folder, answer
-  export XDG_DESKTOP_DIR="$1/Mein Desktop"; mkdir -p "$XDG_DESKTOP_DIR/Download"
+  export XDG_DESKTOP_DIR="$1/Mein Desktop"
   (cd "$1" && printf "$2" | LANG=C.UTF-8 PATH="$t/bin:$PATH" timeout 60 xvfb-run -a bash -c \
     '(while xdotool key Return; do sleep 0.5; done) & mono "$0"' "$exe" > out 2>&1)
 }
@@ -36,6 +36,10 @@ done
 check "progress shown" 'grep -q "Lädt b.bin herunter" "$t/y/out"'
 check "y: folder and files opened" '[ "$(sort "$t/y/opened")" = "$(printf "%s\n" "$dl"{,/a.txt,/b.bin} | sort)" ] && grep -q "Die Anwendungen wuden gestartet" "$t/y/out"'
 check "n: only the folder opened" '[ "$(cat "$t/n/opened")" = "$t/n/Mein Desktop/Download" ] && ! grep -q gestartet "$t/n/out"'
+d=$t/bad; mkdir "$d"
+printf '<Files><NumberOfFilesToDownload>1</NumberOfFilesToDownload><Download1><URL>http://127.0.0.1:%s/fehlt.exe</URL><NAME>fehlt.exe</NAME></Download1></Files>' "$port" > "$d/Downloads.xml"
+run "$d" "y\n"
+check "failed download is FATAL and not started" 'grep -q "FATAL: \[ System.Net.WebException.*(404)" "$d/Debug.log" && ! grep -q INFO "$d/Debug.log" && [ "$(cat "$d/opened")" = "$d/Mein Desktop/Download" ]'
 kill $srv; rm -rf "$t"
 echo "$pass passed, $fail failed"
 [ "$fail" = 0 ]

@@ -34,6 +34,7 @@ namespace Install
                     var withBlock = XDocumentLocation;
                     withBlock.Load("Downloads.xml");
                     intNumberOfFilesToDownload = Conversions.ToInteger(withBlock.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
+                    Directory.CreateDirectory(Path.Combine(stDownloadPath, "Download"));
                     StartPath(Path.Combine(stDownloadPath, "Download"));
                     while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
                     {
@@ -45,7 +46,7 @@ namespace Install
                             Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload));
                             wcMain.DownloadProgressChanged -= ProgChanged;
                             wcMain.DownloadProgressChanged += ProgChanged;
-                            wcMain.DownloadFileAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
+                            var taskDownload = wcMain.DownloadFileTaskAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
                             stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [Die Datei " + stNAME + " wird von " + stURL + " heruntergeladen]";
                             WriteDebug();
                             // Warten, bis Datei herruntergeladen ist
@@ -53,6 +54,7 @@ namespace Install
                             {
                             }
 
+                            taskDownload.GetAwaiter().GetResult();
                             stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " INFO: [Die Datei " + stNAME + " wurde heruntergeladen]";
                             WriteDebug();
                         }
