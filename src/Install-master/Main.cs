@@ -15,7 +15,7 @@ namespace Install
         internal static string stTempString;
         internal static string stMessageToDebug;
         internal static int intNumberOfFilesToDownload;
-        internal static int intCurrentintNumberOfDownload;
+        internal static int intCurrentNumberOfDownload;
         internal static XmlDocument XDocumentLocation = new XmlDocument();
         internal static WebClient wcMain = new WebClient();
         internal static string stURL;
@@ -36,14 +36,14 @@ namespace Install
                     intNumberOfFilesToDownload = Conversions.ToInteger(withBlock.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
                     Directory.CreateDirectory(Path.Combine(stDownloadPath, "Download"));
                     StartPath(Path.Combine(stDownloadPath, "Download"));
-                    while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
+                    while (intCurrentNumberOfDownload != intNumberOfFilesToDownload)
                     {
                         {
                             Thread.Sleep(1000);
-                            intCurrentintNumberOfDownload += 1;
-                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/URL").InnerText;
-                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/NAME").InnerText;
-                            Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload));
+                            intCurrentNumberOfDownload += 1;
+                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
+                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
+                            Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload));
                             wcMain.DownloadProgressChanged -= ProgChanged;
                             wcMain.DownloadProgressChanged += ProgChanged;
                             var taskDownload = wcMain.DownloadFileTaskAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
@@ -65,12 +65,12 @@ namespace Install
                     stTempString = Console.ReadLine();
                     if (Operators.CompareString(stTempString, "y", false) == 0)
                     {
-                        intCurrentintNumberOfDownload = 0;
-                        while (intCurrentintNumberOfDownload != intNumberOfFilesToDownload)
+                        intCurrentNumberOfDownload = 0;
+                        while (intCurrentNumberOfDownload != intNumberOfFilesToDownload)
                         {
-                            intCurrentintNumberOfDownload += 1;
-                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/URL").InnerText;
-                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentintNumberOfDownload) + @"/NAME").InnerText;
+                            intCurrentNumberOfDownload += 1;
+                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
+                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
                             {
                                 StartPath(Path.Combine(stDownloadPath, "Download", stNAME));
                             }
