@@ -30,59 +30,52 @@ namespace Install
             {
                 stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [APP \"Install.exe\" wurde gestartet]";
                 WriteDebug();
+                XDocumentLocation.Load("Downloads.xml");
+                intNumberOfFilesToDownload = Conversions.ToInteger(XDocumentLocation.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
+                Directory.CreateDirectory(Path.Combine(stDownloadPath, "Download"));
+                StartPath(Path.Combine(stDownloadPath, "Download"));
+                while (intCurrentNumberOfDownload != intNumberOfFilesToDownload)
                 {
-                    var withBlock = XDocumentLocation;
-                    withBlock.Load("Downloads.xml");
-                    intNumberOfFilesToDownload = Conversions.ToInteger(withBlock.SelectSingleNode(@"Files/NumberOfFilesToDownload").InnerText);
-                    Directory.CreateDirectory(Path.Combine(stDownloadPath, "Download"));
-                    StartPath(Path.Combine(stDownloadPath, "Download"));
+                    Thread.Sleep(1000);
+                    intCurrentNumberOfDownload += 1;
+                    stURL = XDocumentLocation.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
+                    stNAME = XDocumentLocation.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
+                    Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload));
+                    wcMain.DownloadProgressChanged -= ProgChanged;
+                    wcMain.DownloadProgressChanged += ProgChanged;
+                    var taskDownload = wcMain.DownloadFileTaskAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
+                    stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [Die Datei " + stNAME + " wird von " + stURL + " heruntergeladen]";
+                    WriteDebug();
+                    // Warten, bis Datei herruntergeladen ist
+                    while (wcMain.IsBusy)
+                    {
+                    }
+
+                    taskDownload.GetAwaiter().GetResult();
+                    stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " INFO: [Die Datei " + stNAME + " wurde heruntergeladen]";
+                    WriteDebug();
+                }
+
+                Thread.Sleep(1000);
+                Console.Write("\r\nSollen die Dateien ausgeführt werden? [y] [n]>:");
+                stTempString = Console.ReadLine();
+                if (Operators.CompareString(stTempString, "y", false) == 0)
+                {
+                    intCurrentNumberOfDownload = 0;
                     while (intCurrentNumberOfDownload != intNumberOfFilesToDownload)
                     {
-                        {
-                            Thread.Sleep(1000);
-                            intCurrentNumberOfDownload += 1;
-                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
-                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
-                            Interaction.MsgBox(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload));
-                            wcMain.DownloadProgressChanged -= ProgChanged;
-                            wcMain.DownloadProgressChanged += ProgChanged;
-                            var taskDownload = wcMain.DownloadFileTaskAsync(new Uri(stURL), Path.Combine(stDownloadPath, "Download", stNAME));
-                            stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " DEBUG: [Die Datei " + stNAME + " wird von " + stURL + " heruntergeladen]";
-                            WriteDebug();
-                            // Warten, bis Datei herruntergeladen ist
-                            while (wcMain.IsBusy)
-                            {
-                            }
-
-                            taskDownload.GetAwaiter().GetResult();
-                            stMessageToDebug = Conversions.ToString(DateAndTime.Now) + " INFO: [Die Datei " + stNAME + " wurde heruntergeladen]";
-                            WriteDebug();
-                        }
+                        intCurrentNumberOfDownload += 1;
+                        stURL = XDocumentLocation.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
+                        stNAME = XDocumentLocation.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
+                        StartPath(Path.Combine(stDownloadPath, "Download", stNAME));
                     }
 
-                    Thread.Sleep(1000);
-                    Console.Write("\r\nSollen die Dateien ausgeführt werden? [y] [n]>:");
-                    stTempString = Console.ReadLine();
-                    if (Operators.CompareString(stTempString, "y", false) == 0)
-                    {
-                        intCurrentNumberOfDownload = 0;
-                        while (intCurrentNumberOfDownload != intNumberOfFilesToDownload)
-                        {
-                            intCurrentNumberOfDownload += 1;
-                            stURL = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/URL").InnerText;
-                            stNAME = withBlock.SelectSingleNode(@"Files/Download" + Conversions.ToString(intCurrentNumberOfDownload) + @"/NAME").InnerText;
-                            {
-                                StartPath(Path.Combine(stDownloadPath, "Download", stNAME));
-                            }
-                        }
-
-                        Console.WriteLine("Die Anwendungen wuden gestartet");
-                    }
-
-                    Console.Write("Drücken sie eine beliebige Taste um die Anwendung zu beenden...");
-                    Console.ReadLine();
-                    ProjectData.EndApp();
+                    Console.WriteLine("Die Anwendungen wuden gestartet");
                 }
+
+                Console.Write("Drücken sie eine beliebige Taste um die Anwendung zu beenden...");
+                Console.ReadLine();
+                ProjectData.EndApp();
             }
             catch (Exception ex)
             {
