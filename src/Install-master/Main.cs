@@ -88,15 +88,11 @@ namespace Install
             }
         }
 
-        private static object WriteDebug()
+        private static void WriteDebug()
         {
-            {
-                var withBlock = new StreamWriter("Debug.log", true);
-                withBlock.WriteLine(stMessageToDebug);
-                withBlock.Close();
-            }
-
-            return default;
+            var swDebug = new StreamWriter("Debug.log", true);
+            swDebug.WriteLine(stMessageToDebug);
+            swDebug.Close();
         }
 
         private static void StartPath(string stPath)
